@@ -22,7 +22,7 @@ namespace ZalriRo.Service
         static float _performanceComputationDelay = 60.0f; 
 
         /// <summary>
-        /// Frame time needed to end a window: 20 s for the first one, then 2 s for each later one
+        /// Frame time needed to end a window: 20 s for the first one, then 10 s for each later one
         /// (set in Update).
         /// </summary>
         static float _performanceComputationDuration = 20.0f; 
@@ -155,7 +155,7 @@ namespace ZalriRo.Service
                 if ( _totalTime > _performanceComputationDuration)
                 {
                     _totalTime = 0;
-                    _performanceComputationDuration = 2.0f; 
+                    _performanceComputationDuration = 10.0f; 
 
                     // Persists the tuned values before sampling stops until the next window.
                     for (int i = 0; i < _properties.Count; ++i)

@@ -129,6 +129,7 @@ namespace ZalriRo.Type
         public override AbstractPerformanceProperty Initialize(PerformancePropertyParameters parameters, Model.PerformanceModel model)
         {
             base.Initialize(parameters, model);
+            _threshold = parameters.threshold;
             // Cameras are captured once at initialization; a camera created later is never
             // adjusted, and _currentZFar stays index-aligned with _camera.
             _camera = new List<Camera>(Camera.allCameras);
@@ -173,8 +174,6 @@ namespace ZalriRo.Type
 
         public override void ApplyDelta()
         {
-            // _threshold is never read from parameters here, so any step smaller than 1 in
-            // magnitude is ignored.
             if (Mathf.Abs(_lastDelta) >= _threshold)
             {
                 for (int i = 0; i < _currentZFar.Count; i++)
@@ -208,10 +207,9 @@ namespace ZalriRo.Type
                 for(int i = 0; i < _camera.Count; i++)
                 {
                     List<float> layerCullDistance = new List<float>(_camera[i].layerCullDistances);
-                    // The loaded value is clamped to the same 100..250 range as ApplyDelta.
-                    // _currentZFar is not updated, so the next ApplyDelta starts from the distance
-                    // captured at initialization.
-                    layerCullDistance[_layerId] = Mathf.Clamp(PlayerPrefs.GetFloat("camera_" + _layerId.ToString() + "_zFar"), 100f, 250f);
+                    // The loaded value is clamped to the same 100..250 range as ApplyDelta, and the
+                    // next ApplyDelta starts from it.
+                    layerCullDistance[_layerId] = _currentZFar[i] = Mathf.Clamp(PlayerPrefs.GetFloat("camera_" + _layerId.ToString() + "_zFar"), 100f, 250f);
 
                     _camera[i].layerCullDistances = layerCullDistance.ToArray();
                 }
@@ -271,9 +269,9 @@ namespace ZalriRo.Type
             // a zero step passes and re-applies the current level.
             if (Mathf.Abs(_lastDelta) >= _threshold)
             {
-                // The new level is computed from _currentLevel, which is set only in Initialize,
-                // so steps do not accumulate past one level from the starting value.
+                // The new level is computed from the level applied last.
                 int newLvL = Mathf.Clamp(_currentLevel + _lastDelta, 0, 3);
+                _currentLevel = newLvL;
                 QualitySettings.SetQualityLevel(newLvL);
                 _model.graphicMode = newLvL;
                 _dirty = true;
@@ -290,9 +288,11 @@ namespace ZalriRo.Type
 
         public override void Load()
         {
-            // Only the model value is restored; QualitySettings is not changed here.
             if (PlayerPrefs.HasKey("GL_perf_lvl"))
-                _model.graphicMode = PlayerPrefs.GetInt("GL_perf_lvl");
+            {
+                _model.graphicMode = _currentLevel = PlayerPrefs.GetInt("GL_perf_lvl");
+                QualitySettings.SetQualityLevel(_currentLevel);
+            }
         }
     }
 
@@ -377,7 +377,7 @@ namespace ZalriRo.Type
             if (PlayerPrefs.HasKey("Terrain_perf_baseMapDist"))
             {
                 for (int i = 0; i < _terrains.Count; i++)
-                    _terrains[i].basemapDistance = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_baseMapDist"), 0f, 150f);
+                    _terrains[i].basemapDistance = _currentBaseMapDist[i] = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_baseMapDist"), 0f, 150f);
             }
         }
     }
@@ -457,7 +457,7 @@ namespace ZalriRo.Type
             if (PlayerPrefs.HasKey("Terrain_perf_detailObjectDensity"))
             {
                 for (int i = 0; i < _terrains.Count; i++)
-                    _terrains[i].detailObjectDensity = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_detailObjectDensity"), 0.1f, 1f);
+                    _terrains[i].detailObjectDensity = _currentDensity[i] = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_detailObjectDensity"), 0.1f, 1f);
             }
         }
     }
@@ -536,7 +536,7 @@ namespace ZalriRo.Type
             if (PlayerPrefs.HasKey("Terrain_perf_detailDistance"))
             {
                 for (int i = 0; i < _terrains.Count; i++)
-                    _terrains[i].detailObjectDistance = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_detailDistance"), 50f, 250f);
+                    _terrains[i].detailObjectDistance = _currentDistance[i] = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_detailDistance"), 50f, 250f);
             }
         }
     }
@@ -626,7 +626,7 @@ namespace ZalriRo.Type
             if (PlayerPrefs.HasKey("Terrain_perf_heightmapLOD"))
             {
                 for (int i = 0; i < _terrains.Count; i++)
-                    _terrains[i].heightmapMaximumLOD = Mathf.Clamp(PlayerPrefs.GetInt("Terrain_perf_heightmapLOD"), 0, 1);
+                    _terrains[i].heightmapMaximumLOD = _currentLOD[i] = Mathf.Clamp(PlayerPrefs.GetInt("Terrain_perf_heightmapLOD"), 0, 1);
             }
         }
     }
@@ -708,7 +708,7 @@ namespace ZalriRo.Type
             if (PlayerPrefs.HasKey("Terrain_perf_pixelError"))
             {
                 for (int i = 0; i < _terrains.Count; i++)
-                    _terrains[i].heightmapPixelError = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_pixelError"), 8f, 64f);
+                    _terrains[i].heightmapPixelError = _currentPixelError[i] = Mathf.Clamp(PlayerPrefs.GetFloat("Terrain_perf_pixelError"), 8f, 64f);
             }
         }
     }
