@@ -191,7 +191,7 @@ namespace Ownion
             return _models.ContainsKey(typeof(T));
         }
 
-        internal T GetModel<T>() where T : AbstractStateModel
+        public T GetModel<T>() where T : AbstractStateModel
         {
             AbstractStateModel model;
             _models.TryGetValue(typeof(T), out model);
