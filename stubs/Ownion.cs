@@ -1,6 +1,5 @@
 // Stand-in for the Ownion app framework, which can't be had here: a small working context that
 // binds models, registers and runs services and timers, and hands models to mediators.
-using System;
 using System.Collections.Generic;
 using Signal;
 using UnityEngine;
@@ -103,11 +102,6 @@ namespace Ownion
         Dictionary<System.Type, AbstractStateModel> _models = new Dictionary<System.Type, AbstractStateModel>();
         List<AbstractService> _services = new List<AbstractService>();
         Dispatcher _dispatcher = new Dispatcher();
-
-        public Dispatcher Dispatcher
-        {
-            get { return _dispatcher; }
-        }
 
         public void AddExtension(AbstractContextExtension extension)
         {
