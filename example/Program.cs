@@ -64,10 +64,18 @@ public static class Program
             terrain.heightmapPixelError = 8f;
         }
         camera = new Camera();
-        float[] distances = camera.layerCullDistances;
-        distances[Layer] = 200f;
-        camera.layerCullDistances = distances;
+        SetCullDistance(camera, Layer, 200f);
         return terrains;
+    }
+
+    /// <summary>
+    /// layerCullDistances hands out a copy, so the edited array is assigned back.
+    /// </summary>
+    public static void SetCullDistance(Camera camera, int layer, float distance)
+    {
+        float[] distances = camera.layerCullDistances;
+        distances[layer] = distance;
+        camera.layerCullDistances = distances;
     }
 
     static void Main(string[] args)

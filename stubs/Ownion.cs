@@ -129,7 +129,7 @@ namespace Ownion
         public void Update()
         {
             Timer.AdvanceRunning();
-            foreach (AbstractService service in _services.ToArray())
+            foreach (AbstractService service in _services)
             {
                 if (service.updateMode == ServiceUpdateMode.UPDATE_USING_SERVICEMANAGER)
                     service.Update();

@@ -104,8 +104,8 @@ namespace ZalriRo.Tests
         public void CameraCullDistanceMovesOnEveryCameraWithinItsRangeAndThreshold()
         {
             Camera second = new Camera();
-            SetCullDistance(second, Layer, 240f);
-            SetCullDistance(camera, Layer + 1, 200f);
+            Program.SetCullDistance(second, Layer, 240f);
+            Program.SetCullDistance(camera, Layer + 1, 200f);
             PerformanceParameterLibrary library = Program.Library();
             // A second layer whose steps never reach its threshold.
             PerformancePropertyParameters gated = Program.Parameters(20f, 50f, 110, 130, 160, 200);

@@ -73,7 +73,7 @@ namespace ZalriRo.Tests
                 Assert.Equal((DiscretResultEnum)rating, Applied(new TerrainDetailDensityPerformanceProperty(), Constant(0f, 0.9f, 0.7f, 0.5f, 0.3f)).Discretize());
                 Assert.Equal((DiscretResultEnum)rating, Applied(new TerrainPixelErrorPerformanceProperty(), Constant(0f, 8, 16, 32, 48)).Discretize());
             }
-            SetCullDistance(camera, Layer, 120f);
+            Program.SetCullDistance(camera, Layer, 120f);
             Assert.Equal(DiscretResultEnum.P, Applied(new CameraLayerZFarPerformanceProperty(), Constant(0f, 110, 130, 160, 200)).Discretize());
             QualitySettings.SetQualityLevel(1);
             Assert.Equal(DiscretResultEnum.E, Applied(new GraphicsLevelPerformanceProperty(), Constant(0f, 3, 2, 1, 0)).Discretize());

@@ -46,13 +46,6 @@ namespace ZalriRo.Tests
             terrains = Program.CreateScene(out camera);
         }
 
-        protected static void SetCullDistance(Camera target, int layer, float distance)
-        {
-            float[] distances = target.layerCullDistances;
-            distances[layer] = distance;
-            target.layerCullDistances = distances;
-        }
-
         protected PerformanceModel StartContext(PerformanceParameterLibrary library)
         {
             context = new MainContext();
