@@ -23,6 +23,10 @@ namespace ZalriRo.Tests
             Assert.Equal(1080, PerformanceModel.resolutions[0].height);
             Assert.Equal(1728, PerformanceModel.resolutions[1].width);
             Assert.Equal(972, PerformanceModel.resolutions[1].height);
+            // 0.8 and 0.7 give exact sizes, and 0.7 is the last entry.
+            Assert.Equal(4, PerformanceModel.resolutions.Count);
+            Assert.Equal(1536, PerformanceModel.resolutions[2].width);
+            Assert.Equal(756, PerformanceModel.resolutions[3].height);
         }
 
         [Fact]

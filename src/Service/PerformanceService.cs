@@ -134,8 +134,8 @@ namespace ZalriRo.Service
 				float height = PerformanceModel.startResolution.height;
                 // Scales the starting resolution from 1 down in 0.1 steps; e.g. 1920x1080 at 0.9
                 // gives 1728x972. The constructor takes height first.
-                for (float ratio = 1; ratio >= 0.7f; ratio -= 0.1f)
-					PerformanceModel.resolutions.Add (new ScreenResolution((int)(height * ratio), (int)(width * ratio)));
+                for (int step = 10; step >= 7; --step)
+					PerformanceModel.resolutions.Add (new ScreenResolution((int)(height * step / 10), (int)(width * step / 10)));
             }
         }
 
