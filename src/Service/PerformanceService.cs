@@ -107,7 +107,7 @@ namespace ZalriRo.Service
 		}
 
 
-        void PerformanceComputationTimerTicked(Timer a)
+        void PerformanceComputationTimerTicked(Timer timer)
         { 
             // Clears the previous window so old samples do not bias the new one.
             _numFrame = 0;
@@ -169,7 +169,7 @@ namespace ZalriRo.Service
         }
 
 
-		private void TimerTickedHandler( Timer a ) { 
+		private void TimerTickedHandler( Timer timer ) { 
 			// Pushes the newest average at the front and drops the oldest, keeping exactly ten
 			// entries.
 			_fps.Insert( 0, _accu / (float)_numFrame );

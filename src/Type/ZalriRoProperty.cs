@@ -121,7 +121,7 @@ namespace ZalriRo.Type
     public class CameraLayerZFarPerformanceProperty : AbstractPerformanceProperty
     {
         private List<float> _currentZFar = new List<float>();
-        private List<Camera> _camera = null;
+        private List<Camera> _cameras = null;
 
         private float _lastDelta = 0f;
         private float _threshold = 1f;
@@ -131,10 +131,10 @@ namespace ZalriRo.Type
             base.Initialize(parameters, model);
             _threshold = parameters.threshold;
             // Cameras are captured once at initialization; a camera created later is never
-            // adjusted, and _currentZFar stays index-aligned with _camera.
-            _camera = new List<Camera>(Camera.allCameras);
-            for (int i = 0; i < _camera.Count; i++)
-                _currentZFar.Add(_camera[i].layerCullDistances[parameters.layer]);
+            // adjusted, and _currentZFar stays index-aligned with _cameras.
+            _cameras = new List<Camera>(Camera.allCameras);
+            for (int i = 0; i < _cameras.Count; i++)
+                _currentZFar.Add(_cameras[i].layerCullDistances[parameters.layer]);
             return this;
         }
 
@@ -181,14 +181,14 @@ namespace ZalriRo.Type
                     // layerCullDistances returns a copy, so the array is edited in a list and
                     // assigned back; writing into the returned array alone would not reach the
                     // camera.
-                    List<float> layerCullDistance = new List<float>(_camera[i].layerCullDistances);
+                    List<float> layerCullDistance = new List<float>(_cameras[i].layerCullDistances);
                     // Each camera's cull distance moves by the same delta but is clamped on its
                     // own, so cameras that started at different distances can end at different
                     // ones; only index 0 is rated and saved.
                     _currentZFar[i] = Mathf.Clamp(_currentZFar[i] + _lastDelta, 100f, 250f);
                     layerCullDistance[_layerId] = _currentZFar[i];
 
-                    _camera[i].layerCullDistances = layerCullDistance.ToArray();
+                    _cameras[i].layerCullDistances = layerCullDistance.ToArray();
                 }
                 _dirty = true;
             }
@@ -204,14 +204,14 @@ namespace ZalriRo.Type
         {
             if (PlayerPrefs.HasKey("camera_" + _layerId.ToString() + "_zFar"))
             {
-                for(int i = 0; i < _camera.Count; i++)
+                for(int i = 0; i < _cameras.Count; i++)
                 {
-                    List<float> layerCullDistance = new List<float>(_camera[i].layerCullDistances);
+                    List<float> layerCullDistance = new List<float>(_cameras[i].layerCullDistances);
                     // The loaded value is clamped to the same 100..250 range as ApplyDelta, and the
                     // next ApplyDelta starts from it.
                     layerCullDistance[_layerId] = _currentZFar[i] = Mathf.Clamp(PlayerPrefs.GetFloat("camera_" + _layerId.ToString() + "_zFar"), 100f, 250f);
 
-                    _camera[i].layerCullDistances = layerCullDistance.ToArray();
+                    _cameras[i].layerCullDistances = layerCullDistance.ToArray();
                 }
             }
         }
@@ -270,10 +270,10 @@ namespace ZalriRo.Type
             if (Mathf.Abs(_lastDelta) >= _threshold)
             {
                 // The new level is computed from the level applied last.
-                int newLvL = Mathf.Clamp(_currentLevel + _lastDelta, 0, 3);
-                _currentLevel = newLvL;
-                QualitySettings.SetQualityLevel(newLvL);
-                _model.graphicMode = newLvL;
+                int newLevel = Mathf.Clamp(_currentLevel + _lastDelta, 0, 3);
+                _currentLevel = newLevel;
+                QualitySettings.SetQualityLevel(newLevel);
+                _model.graphicMode = newLevel;
                 _dirty = true;
             }
 
