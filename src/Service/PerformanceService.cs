@@ -112,7 +112,7 @@ namespace ZalriRo.Service
             // Clears the previous window so old samples do not bias the new one.
             _numFrame = 0;
             _accu = 0;
-            for ( int i = 0; i < 10; ++i)
+            for ( int i = 0; i < _fps.Count; ++i)
                 _fps[i] = 30;
             _lastTime = Time.realtimeSinceStartup;
 
@@ -172,7 +172,7 @@ namespace ZalriRo.Service
 		private void TimerTickedHandler( Timer timer ) { 
 			// Pushes the newest average at the front and drops the oldest, keeping exactly ten
 			// entries.
-			_fps.Insert( 0, _accu / (float)_numFrame );
+			_fps.Insert( 0, _accu / _numFrame );
 			_fps.RemoveAt ( 10 );
 			_numFrame = 0;
 			_accu = 0;
@@ -215,7 +215,7 @@ namespace ZalriRo.Service
 			// Mean of the ten samples. E.g. nine 30s and one 20 give 29.
 			float esperance = (_fps[0] + _fps[1] +_fps[2] +_fps[3] +_fps[4] +_fps[5] +_fps[6] +_fps[7] +_fps[8] +_fps[9]) / 10 ; 
 			float variance = 0;
-			for (int i = 0; i < 10; ++i) {
+			for (int i = 0; i < _fps.Count; ++i) {
 				variance = variance + ( _fps[i] - esperance)*( _fps[i] - esperance);
 			}
 			// Population variance (divided by 10). For the example above: (9*1 + 81) / 10 = 9.
@@ -242,7 +242,7 @@ namespace ZalriRo.Service
                         // 4).
                         globalPerf += (int)_properties[i].Discretize();
                     }
-                    globalPerf /= (float)_properties.Count;
+                    globalPerf /= _properties.Count;
                     _performanceModel.globalPerformanceScore = globalPerf;
 
                     // An average score of M or lower, while still under 21 fps, lowers the
